@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.ConstrainedExecution;
+using System.Runtime.ConstrainedExecution;
 using System.Drawing;
 using System.Security.Permissions;
 using SMath.Manager;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.ConstrainedExecution;
+using System.Runtime.ConstrainedExecution;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -13,7 +13,7 @@ using Point = System.Drawing.Point;
 
 namespace IntelODESolverLibrary
 {
-	public partial class OdeBase
+	public abstract partial class OdeBase
 	{
 		/// <summary>
 		/// Resolved once from the loaded assemblies and cached; while it stays null the lookup is
@@ -42,6 +42,93 @@ namespace IntelODESolverLibrary
 		protected unsafe static void jacmat(int* N, double* t, double* y, double* a)
 		{
 			jacobian(*N, *t, y, a);
+		}
+
+		/// <summary>
+		/// Native-callable right side: evaluates D(t, y) against the shared store into f.
+		/// </summary>
+		protected unsafe static void rhs(int* N, double* t, double* y, double* f)
+		{
+			double[] value = Call(system, *t, *N, y);
+			for(int i = 0; i < *N; i++)
+				f[i] = value[i];
+		}
+
+		/// <summary>
+		/// Fills a column-major (a[i + j*N] = dD_i/dy_j): from J(t, y) when a Jacobian is given, else
+		/// by finite differences of the system.
+		/// </summary>
+		protected unsafe static void jacobian(int N, double t, double* y, double* a)
+		{
+			if(jacused)
+			{
+				double[] value = Call(jacob, t, N, y);
+				for(int i = 0; i < N * N; i++)
+					a[i / N + i % N * N] = value[i];
+				return;
+			}
+			double[] f0 = Call(system, t, N, y);
+			for(int j = 0; j < N; j++)
+			{
+				double yj = y[j], d = 1e-8 * Math.Max(Math.Abs(yj), 1);
+				y[j] = yj + d;
+				double[] f1 = Call(system, t, N, y);
+				y[j] = yj;
+				for(int i = 0; i < N; i++)
+					a[i + j * N] = (f1[i] - f0[i]) / d;
+			}
+		}
+
+		/// <summary>
+		/// Calls func(t, y), y handed over as a number, or as a column vector when isMatrix; the
+		/// value's elements come back row by row.
+		/// </summary>
+		private unsafe static double[] Call(Entry func, double t, int N, double* y)
+		{
+			double[,] x = new double[N, 1];
+			for(int i = 0; i < N; i++)
+				x[i, 0] = y[i];
+			TValue value = ToTNumber(Entry.Create(new TDouble(t).ToTerms()
+				.Concat(isMatrix ? new TMatrix(x).ToTerms() : new TDouble(y[0]).ToTerms())
+				.Append(new Term(func.Text, TermType.Function, 2)).ToArray())).obj;
+			return value is TMatrix m ? m.values.Cast<double>().ToArray() : new[] { value.ToDouble() };
+		}
+
+		/// <summary>
+		/// The class's own routine: integrates y from t to tend, returning its error code.
+		/// </summary>
+		protected abstract int Solve(ref double t, double tend, double[] y);
+
+		/// <summary>
+		/// Solves from ics at xmin to xmax in steps equal steps and returns a (steps+1)x(n+1) matrix:
+		/// the x grid, then y.
+		/// </summary>
+		protected bool Calculate(Entry value, Store context, ref Entry result)
+		{
+			store = context;
+			system = FuncPreprocessing(value.Items[4], context);
+			jacused = value.ArgsCount == 6;
+			if(jacused)
+				jacob = JacPreprocessing(value.Items[5], context);
+			TValue ics = ToTNumber(value.Items[0]).obj;
+			isMatrix = ics is TMatrix;
+			double[] y = isMatrix ? ((TMatrix)ics).values.Cast<double>().ToArray() : new[] { ics.ToDouble() };
+			double xmin = ToDouble(value.Items[1]), xmax = ToDouble(value.Items[2]), t = xmin;
+			int steps = (int)ToDouble(value.Items[3]);
+			double[,] res = new double[steps + 1, y.Length + 1];
+			for(int i = 0; ; i++)
+			{
+				res[i, 0] = t;
+				for(int j = 0; j < y.Length; j++)
+					res[i, j + 1] = y[j];
+				if(i == steps)
+					break;
+				int ierr = Solve(ref t, xmin + (xmax - xmin) * (i + 1) / steps, y);
+				if(ierr < 0)
+					throw new Exception($"{value.Text}: the solver stopped with error {ierr} at x = {t}.");
+			}
+			result = Entry.Create(new TMatrix(res).ToTerms());
+			return true;
 		}
 
 		/// <summary>

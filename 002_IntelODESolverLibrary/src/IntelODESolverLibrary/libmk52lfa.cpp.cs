@@ -1,5 +1,5 @@
 using System;
-using System.ConstrainedExecution;
+using System.Runtime.ConstrainedExecution;
 using System.Drawing;
 using System.IO;
 using System.Security.Permissions;
@@ -69,6 +69,12 @@ namespace IntelODESolverLibrary
 				return true;
 			}
 			return false;
+		}
+
+		protected override unsafe int Solve(ref double t, double tend, double[] y)
+		{
+			NativeMethods.mk52lfa(y.Length, ref t, tend, y, &rhs, &jacmat, 0, 0, DefaultRelTol, DefaultAbsTol, out int ierr);
+			return ierr;
 		}
 
 		/// <summary>

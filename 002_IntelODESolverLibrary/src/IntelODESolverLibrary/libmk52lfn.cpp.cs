@@ -1,5 +1,5 @@
 using System;
-using System.ConstrainedExecution;
+using System.Runtime.ConstrainedExecution;
 using System.Drawing;
 using System.IO;
 using System.Security.Permissions;
@@ -65,6 +65,12 @@ namespace IntelODESolverLibrary
 				return true;
 			}
 			return false;
+		}
+
+		protected override unsafe int Solve(ref double t, double tend, double[] y)
+		{
+			NativeMethods.mk52lfn(y.Length, ref t, tend, y, &rhs, 0, 0, DefaultRelTol, DefaultAbsTol, out int ierr);
+			return ierr;
 		}
 
 		/// <summary>
