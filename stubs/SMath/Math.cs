@@ -80,8 +80,8 @@ namespace SMath.Math
 			if(value.Text == "el")
 			{
 				double[,] m = ((TMatrix)args[0]).values;
-				int row = (int)args[1].ToDouble() - 1, col = args.Length > 2 ? (int)args[2].ToDouble() - 1 : row % m.GetLength(1);
-				return new TDouble(args.Length > 2 ? m[row, col] : m[row / m.GetLength(1), col]);
+				int i = (int)args[1].ToDouble() - 1, cols = m.GetLength(1);
+				return new TDouble(args.Length > 2 ? m[i, (int)args[2].ToDouble() - 1] : m[i / cols, i % cols]);
 			}
 			Definition function = context.FirstOrDefault(d => d.IsFunction && d.Name == value.Text && d.Left.ArgsCount == args.Length);
 			if(function != null)
