@@ -46,7 +46,10 @@ public class gsl_descriptions
 			return new Dictionary<string, string>();
 		} else
 		{
-			return new StreamReader(file).ReadToEnd().FromJson<Dictionary<string, string>>();
+			using(StreamReader reader = new StreamReader(file))
+			{
+				return reader.ReadToEnd().FromJson<Dictionary<string, string>>();
+			}
 		}
 	}
 	public static string get(string key)
