@@ -1,11 +1,7 @@
 using System.Collections.Generic;
-using System.Runtime.ConstrainedExecution;
-using System.Drawing;
-using System.Security.Permissions;
 using SMath.Manager;
 using SMath.Math;
 using SMath.Math.Numeric;
-using Point = System.Drawing.Point;
 
 namespace IntelODESolverLibrary
 {

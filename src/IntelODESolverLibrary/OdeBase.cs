@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.ConstrainedExecution;
-using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Security.Permissions;
 using SMath.Manager;
 using SMath.Math;
 using SMath.Math.Numeric;
-using Point = System.Drawing.Point;
 
 namespace IntelODESolverLibrary
 {

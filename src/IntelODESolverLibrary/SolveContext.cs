@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using SMath.Math;
 using SMath.Math.Symbolic;
 using SMath.Manager;
@@ -14,14 +13,14 @@ namespace IntelODESolverLibrary
     {
         public static bool isMatrix;
 
-        public static SMath.Math.Store store;
+        public static Store store;
 
-        public static SMath.Manager.Entry system;
+        public static Entry system;
         
         /// <summary>
         /// Later calls overwrite the previous system, store and flag.
         /// </summary>
-        public static void Init([MarshalAs(UnmanagedType.U1)]bool isMatrix, Entry system, ref SMath.Math.Store store)
+        public static void Init(bool isMatrix, Entry system, ref Store store)
         {
             SolveContext.isMatrix = isMatrix;
             SolveContext.system = system;

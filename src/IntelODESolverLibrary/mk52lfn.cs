@@ -1,12 +1,7 @@
 using System;
-using System.Runtime.ConstrainedExecution;
-using System.Drawing;
-using System.IO;
-using System.Security.Permissions;
 using SMath.Manager;
 using SMath.Math;
 using SMath.Math.Numeric;
-using Point = System.Drawing.Point;
 
 namespace IntelODESolverLibrary
 {
