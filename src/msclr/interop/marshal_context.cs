@@ -13,15 +13,15 @@ namespace msclr.interop
 		public marshal_context()
 		{
 		}
-		void iv()
+		void clean_up()
 		{
-			IDisposable V;
-			foreach(Object V1 in _clean_up_list)
+			IDisposable disposable;
+			foreach(Object item in _clean_up_list)
 			{
-				V = V1 as IDisposable;
-				if(V != null)
+				disposable = item as IDisposable;
+				if(disposable != null)
 				{
-					V.Dispose();
+					disposable.Dispose();
 				}
 			}
 		}
@@ -31,7 +31,7 @@ namespace msclr.interop
 		protected virtual void Dispose(bool disposing)
 		{
 			if(disposing)
-				iv();
+				clean_up();
 		}
 		public void Dispose()
 		{
