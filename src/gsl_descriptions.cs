@@ -26,16 +26,14 @@ public class gsl_descriptions
 		AppSettings.Load(ref options);
 		Assembly assembly = Assembly.GetExecutingAssembly();
 		IList resource_names = assembly.GetManifestResourceNames();
-		string file_name;
-		string lang = options.Lang3Letter;
-		file_name = $"descriptions.{lang}.json";
+		string file_name = $"descriptions.{options.Lang3Letter}.json";
 		Stream file = null;
 		if(resource_names.Contains(file_name))
 		{
 			file = assembly.GetManifestResourceStream(file_name);
 		} else
 		{
-			file_name = $"descriptions.ENG.json";
+			file_name = "descriptions.ENG.json";
 			if(resource_names.Contains(file_name))
 			{
 				file = assembly.GetManifestResourceStream(file_name);

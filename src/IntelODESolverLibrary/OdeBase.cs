@@ -295,21 +295,19 @@ namespace IntelODESolverLibrary
 			// result goes in by slot, and the invoked method may replace it, so it is read back
 			// from args[2].
 			var args = new object[] { value, context, result };
+			try
 			{
-				try
-				{
-					success = (bool)ODEBaseType.InvokeMember("Evaluate",
-						  BindingFlags.InvokeMethod |
-						  BindingFlags.Public | BindingFlags.Static,
-						  null, null, args);
-					result = (Entry)args[2];
-				}
-				catch(Exception ex)
-				{
-					// Reflection wraps the callee's exception, so the inner message is rethrown to
-					// show the user the real cause.
-					throw new Exception(ex.InnerException == null ? ex.Message : ex.InnerException.Message);
-				}
+				success = (bool)ODEBaseType.InvokeMember("Evaluate",
+					  BindingFlags.InvokeMethod |
+					  BindingFlags.Public | BindingFlags.Static,
+					  null, null, args);
+				result = (Entry)args[2];
+			}
+			catch(Exception ex)
+			{
+				// Reflection wraps the callee's exception, so the inner message is rethrown to
+				// show the user the real cause.
+				throw new Exception(ex.InnerException == null ? ex.Message : ex.InnerException.Message);
 			}
 			return success;
 		}
